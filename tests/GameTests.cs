@@ -61,7 +61,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J1_MenuListsTheCarsAndPlaysTheChosenOne()
+    public void MenuListsTheCarsAndPlaysTheChosenOne()
     {
         Assert.Equal("0", Text("HighscoreText"));
         Assert.Equal(new[] { true, false, false }, Engine.objects.Where(g => g.name == "Body(Clone)").Select(g => g.activeSelf));
@@ -76,7 +76,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J2_MenuOpensCallTheSdkAndEscapeExits()
+    public void MenuOpensCallTheSdkAndEscapeExits()
     {
         Run("click Play; wait 0.05; click ExitToMainMenu; wait 0.05");
         Assert.Equal((1, 0), (Printed("pop window"), Printed("interstitial")));
@@ -87,7 +87,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J3_DragOrbitsTheMenuCameraAndTheDecorationFloats()
+    public void DragOrbitsTheMenuCameraAndTheDecorationFloats()
     {
         Transform cam = Find("MainCamera").transform;
         Vector3 start = cam.position;
@@ -104,7 +104,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J4_TrackAdvancesAndCountsEachCorner()
+    public void TrackAdvancesAndCountsEachCorner()
     {
         Run("click Play; wait 0.02");
         Assert.Equal((3, 4 * 2 + 3 * 2), (Engine.objects.Count(g => g.CompareTag("Corner")), Engine.objects.Count(g => g.CompareTag("Wall"))));
@@ -116,7 +116,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J5_SelectedCarIsBuiltAndDrivesDownTheRow()
+    public void SelectedCarIsBuiltAndDrivesDownTheRow()
     {
         Run("click Play; wait 1");
         Assert.Equal(4, Engine.objects.Count(g => g.name == "Wheel(Clone)" && g.transform.parent.parent.parent == Car));
@@ -131,7 +131,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J6_DriftScoresAndReleaseTurnsIntoTheNextRow()
+    public void DriftScoresAndReleaseTurnsIntoTheNextRow()
     {
         Run("click Play; wait 0.02");
         TakeCorner();   // with seed 1 the rows run +z, +x, +z, -x: the second corner turns the camera
@@ -161,7 +161,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J7_J8_WallEndsTheRunThenRestartAndExitToTheMenu()
+    public void WallEndsTheRunThenRestartAndExitToTheMenu()
     {
         Run("click Play; wait 0.02");
         TakeCorner();
@@ -183,7 +183,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J9_SkidmarkFollowsTheEmitterFadesAndExpires()
+    public void SkidmarkFollowsTheEmitterFadesAndExpires()
     {
         Run("click Play; wait 0.5");
         Skidmark skid = Car.GetComponentsInChildren<Skidmark>()[0];
@@ -203,7 +203,7 @@ public class GameTests
     }
 
     [Fact]
-    public void J10_ChaseCameraFollowsAtItsOffsetsFacingTheBisector()
+    public void ChaseCameraFollowsAtItsOffsetsFacingTheBisector()
     {
         Run("click Play; wait 1");
         Transform cam = Find("MainCamera").transform;
