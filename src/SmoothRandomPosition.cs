@@ -26,9 +26,8 @@ public class SmoothRandomPosition : MonoBehaviour
         time -= Time.deltaTime;
         if (time <= 0)
         {
-            Vector3 newPos = Random.insideUnitSphere * range;
-            offset = newPos;
-            mag = newPos.magnitude;
+            offset = Random.insideUnitSphere * range;
+            mag = offset.magnitude;
             // Targets closer to the rest point are approached more slowly and held longer, since
             // time is 1/spd. Example: speed 0.5 and magnitude 0.1 give spd 0.05, held for 20
             // seconds.
