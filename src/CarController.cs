@@ -350,9 +350,9 @@ public class CarController : MonoBehaviour {
 	void SmokeBasedOnSpeed ()
 	{
 		// Smoke opacity scales with speed ratio, so it is 0 when stopped and 1 at top speed.
-		float temp = currentSpeed / carInfo.topSpeed;
+		float alpha = currentSpeed / carInfo.topSpeed;
 		for (int i = 0; i < smoke.Count; i++) 
-			smoke [i].startColor = new Color (1, 1, 1, temp);
+			smoke [i].startColor = new Color (1, 1, 1, alpha);
 	}
 
 
