@@ -76,7 +76,6 @@ public class Skidmark : MonoBehaviour {
 		Vector3[] sectionVertices = new Vector3[sections.Count * 2];
 		Color[] sectionColors = new Color[sections.Count * 2];
 		Vector2[] sectionUvs = new Vector2[sections.Count * 2];
-		Section lastSection = sections [0];
 		Matrix4x4 localSpaceTransform = transform.worldToLocalMatrix;
 		for (int i = 0; i < sections.Count; i++)//UpdateSide Vertices, Colors and Uvs
 		{
@@ -100,8 +99,6 @@ public class Skidmark : MonoBehaviour {
 			Color color = Color.Lerp (startColor, endColor, alpha);
 			sectionColors [i * 2 + 0] = color;
 			sectionColors [i * 2 + 1] = color;
-
-			lastSection = section;
 		}
 
 		// Each adjacent pair of sections forms a quad of two triangles; with N sections there are
