@@ -137,7 +137,7 @@ public class GameTests
         TakeCorner();   // with seed 1 the rows run +z, +x, +z, -x: the second corner turns the camera
         DriveTo(15);
         Run("hold; wait 0.02");
-        float before = Speed, score = GameManager.instance.DriftScore, step = 22 / 60f;
+        float before = Speed, score = GameManager.instance.DriftScore, step = 22 * Time.deltaTime;
         Run("wait 0.1");
         Assert.Equal(before - 6 * step, Speed, 2);
         Assert.Equal((6 * before - 21 * step) / 10 * step, GameManager.instance.DriftScore - score, 2);
